@@ -100,8 +100,9 @@ public class itemdatabase : MonoBehaviour
         var script = car.AddComponent<carscript>();
         car.AddComponent<massScript>().mass = 750;
         car.AddComponent<setcenterofmass>().T = Node(t, "CenterOfMass").transform;
-        car.AddComponent<tankscript>().F.maxC = 40;
-        car.GetComponent<tankscript>().F.ChangeOne(20, mainscript.fluidenum.benzin);
+        var tank = car.AddComponent<tankscript>().F;
+        tank.maxC = 40;
+        tank.ChangeOne(20, mainscript.fluidenum.benzin);
         car.AddComponent<tosaveitemscript>();
         Node<partconditionscript>(t, "PartConMetals").renderers.Add(Node<MeshRenderer>(t, "Kaszni/chassis"));
         Node<partconditionscript>(t, "PartConLeather").renderers.Add(Node<MeshRenderer>(t, "Kaszni/seats"));
