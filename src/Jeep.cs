@@ -103,11 +103,11 @@ namespace Jeep
             try
             {
                 // The web request reads a local file path. The callback keeps the default clip
-                // when the result is ConnectionError and disposes the request only on success.
+                // when the result is ConnectionError, and disposes the request either way.
                 var www2 = UnityWebRequestMultimedia.GetAudioClip(Path.Combine(ModLoader.GetModAssetsFolder(this), "idle.wav"), AudioType.WAV);
                 var abc2 = www2.SendWebRequest();
                 abc2.completed += (pizza) =>{
-                    if (abc2.webRequest.result == UnityWebRequest.Result.ConnectionError){return;}
+                    if (abc2.webRequest.result == UnityWebRequest.Result.ConnectionError){www2.Dispose(); return;}
                     engineIdle = DownloadHandlerAudioClip.GetContent(www2);
                     www2.Dispose();
                 };
@@ -115,7 +115,7 @@ namespace Jeep
                 var www = UnityWebRequestMultimedia.GetAudioClip(Path.Combine(ModLoader.GetModAssetsFolder(this), "vroom.wav"), AudioType.WAV);
                 var abc = www.SendWebRequest();
                 abc.completed += (pizza) =>{
-                    if (abc.webRequest.result == UnityWebRequest.Result.ConnectionError){return;}
+                    if (abc.webRequest.result == UnityWebRequest.Result.ConnectionError){www.Dispose(); return;}
                     engineVroom = DownloadHandlerAudioClip.GetContent(www);
                     www.Dispose();
                 };
@@ -253,6 +253,9 @@ namespace Jeep
                     {"PartConLeather", gameObject.transform.Find("PartConLeather").GetComponentInChildren<partconditionscript>()}
                 };
 
+                //	Kill off duplicate visuals
+                foreach (var condition in ConditionScripts) {condition.Value.renderers.Clear();}
+
                 //	Paint
                 AttachAsset(gameObject.transform, "Body_Paint", ConditionScripts["Default"]);
 
@@ -264,9 +267,6 @@ namespace Jeep
                 // The seat trim is metal, so it follows the metal condition rather than the
                 // leather one.
                 AttachAsset(gameObject.transform, "Seats_Trim", ConditionScripts["PartConMetals"]);
-
-                //	Kill off duplicate visuals
-                foreach (var condition in ConditionScripts) {condition.Value.renderers.Clear();}
 
                 //	Glass
                 GlassMaterial = gameObject.transform.Find("Kaszni/windhield out").GetComponent<MeshRenderer>().material;

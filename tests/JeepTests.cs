@@ -100,6 +100,9 @@ public class JeepTests : IDisposable
         var t = car.transform;
         Assert.True(Has(car, "Body_PaintGameObject(Clone)") && Has(car, "SeatsGameObject(Clone)"));
         Assert.False(t.Find("Kaszni").gameObject.activeSelf);
+        foreach (var (clone, condition) in new[] {("Body_Paint", car.transform), ("Chassis", t.Find("PartConMetals")), ("Seats", t.Find("PartConLeather")), ("Seats_Trim", t.Find("PartConMetals"))})
+            Assert.Contains(t.Find(clone + "GameObject(Clone)").GetComponent<MeshRenderer>(), condition.GetComponentInChildren<partconditionscript>().renderers);
+        Assert.DoesNotContain(t.Find("Kaszni/body").GetComponent<MeshRenderer>(), car.GetComponent<partconditionscript>().renderers);
         var script = car.GetComponent<carscript>();
         Assert.Equal(new[] {"RL", "RR", "FL", "FR"}, script.WHDriven.Select(wheel => wheel.name));
         Assert.Equal(new[] {-7.82f, 0, 6.4f, 3.09f, 1.69f, 1.0f}, script.gears.Select(gear => gear.ratio));
