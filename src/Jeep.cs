@@ -104,20 +104,20 @@ namespace Jeep
             {
                 // The web request reads a local file path. The callback keeps the default clip
                 // when the result is ConnectionError, and disposes the request either way.
-                var www2 = UnityWebRequestMultimedia.GetAudioClip(Path.Combine(ModLoader.GetModAssetsFolder(this), "idle.wav"), AudioType.WAV);
-                var abc2 = www2.SendWebRequest();
-                abc2.completed += (pizza) =>{
-                    if (abc2.webRequest.result == UnityWebRequest.Result.ConnectionError){www2.Dispose(); return;}
-                    engineIdle = DownloadHandlerAudioClip.GetContent(www2);
-                    www2.Dispose();
+                var idleRequest = UnityWebRequestMultimedia.GetAudioClip(Path.Combine(ModLoader.GetModAssetsFolder(this), "idle.wav"), AudioType.WAV);
+                var idleOperation = idleRequest.SendWebRequest();
+                idleOperation.completed += (operation) =>{
+                    if (idleOperation.webRequest.result == UnityWebRequest.Result.ConnectionError){idleRequest.Dispose(); return;}
+                    engineIdle = DownloadHandlerAudioClip.GetContent(idleRequest);
+                    idleRequest.Dispose();
                 };
 
-                var www = UnityWebRequestMultimedia.GetAudioClip(Path.Combine(ModLoader.GetModAssetsFolder(this), "vroom.wav"), AudioType.WAV);
-                var abc = www.SendWebRequest();
-                abc.completed += (pizza) =>{
-                    if (abc.webRequest.result == UnityWebRequest.Result.ConnectionError){www.Dispose(); return;}
-                    engineVroom = DownloadHandlerAudioClip.GetContent(www);
-                    www.Dispose();
+                var vroomRequest = UnityWebRequestMultimedia.GetAudioClip(Path.Combine(ModLoader.GetModAssetsFolder(this), "vroom.wav"), AudioType.WAV);
+                var vroomOperation = vroomRequest.SendWebRequest();
+                vroomOperation.completed += (operation) =>{
+                    if (vroomOperation.webRequest.result == UnityWebRequest.Result.ConnectionError){vroomRequest.Dispose(); return;}
+                    engineVroom = DownloadHandlerAudioClip.GetContent(vroomRequest);
+                    vroomRequest.Dispose();
                 };
             }
             catch {}
