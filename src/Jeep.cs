@@ -160,28 +160,28 @@ namespace Jeep
         {
             try
             {
-                var thing = GameObject.Instantiate(JeepAssets[name]);
-                thing.SetActive(true);
+                var clone = GameObject.Instantiate(JeepAssets[name]);
+                clone.SetActive(true);
                 // A false worldPositionStays keeps the template's local position and rotation
                 // relative to the new parent, not its world placement.
-                thing.transform.SetParent(parent, false);
+                clone.transform.SetParent(parent, false);
                 // The negative X scale mirrors every attached mesh across the parent's local X
                 // axis.
-                thing.transform.localScale = new Vector3(-1, 1, 1);
+                clone.transform.localScale = new Vector3(-1, 1, 1);
 
                 if (condition != null)
                 {
-                    condition.renderers.Add(thing.GetComponent<MeshRenderer>());
+                    condition.renderers.Add(clone.GetComponent<MeshRenderer>());
                     // Refresh runs right after the renderer is added, so the clone takes on the
                     // current condition look immediately.
                     condition.Refresh();
                 }
                 if (mat != null)
                 {
-                    thing.GetComponent<MeshRenderer>().material = mat;
-                    thing.GetComponent<MeshRenderer>().material.color = mat.color;
+                    clone.GetComponent<MeshRenderer>().material = mat;
+                    clone.GetComponent<MeshRenderer>().material.color = mat.color;
                 }
-                return thing;
+                return clone;
             }
             catch {}
             return null;
@@ -416,12 +416,12 @@ namespace Jeep
                 trunkSlot.localPosition = new Vector3(0.025f, 0.19f, 1.385f);
                 trunkSlot.localEulerAngles = new Vector3(hoodAngle * 3, 90, 90 + hoodAngle);
 
-                var TankCapMe = gameObject.transform.Find("CarStuff/TankCap");
-                TankCapMe.localPosition = new Vector3(0f, 0.62f, 1.05f);
-                TankCapMe.localEulerAngles = new Vector3(0, 90, 97);
+                var tankCap = gameObject.transform.Find("CarStuff/TankCap");
+                tankCap.localPosition = new Vector3(0f, 0.62f, 1.05f);
+                tankCap.localEulerAngles = new Vector3(0, 90, 97);
                 // The cap is added to Default after that list was emptied, so it follows the paint
                 // condition from here on.
-                ConditionScripts["Default"].renderers.Add(TankCapMe.Find("Cap").GetComponent<MeshRenderer>());
+                ConditionScripts["Default"].renderers.Add(tankCap.Find("Cap").GetComponent<MeshRenderer>());
 
                 var spareTire = gameObject.transform.Find("VonoHorog");
                 spareTire.localPosition = new Vector3(0f, -0.3f, -1.1f);
@@ -545,7 +545,7 @@ namespace Jeep
             /// </summary>
             void SpawnCollisionFromList(List<Vector3[]> collisionData)
             {
-                foreach (var thing in collisionData)
+                foreach (var box in collisionData)
                 {
                     var col = GameObject.CreatePrimitive(PrimitiveType.Cube);
                     col.name = "CustomCol";
@@ -555,9 +555,9 @@ namespace Jeep
                     // The Colliders child must exist. A false worldPositionStays makes the values
                     // below local to that parent.
                     col.transform.SetParent(gameObject.transform.Find("Colliders"), false);
-                    col.transform.localPosition = thing[0];
-                    col.transform.localEulerAngles = thing[1];
-                    col.transform.localScale = thing[2];
+                    col.transform.localPosition = box[0];
+                    col.transform.localEulerAngles = box[1];
+                    col.transform.localScale = box[2];
                 }
             }
             void SetupCollision()
