@@ -317,7 +317,6 @@ namespace Jeep
                     for (var i = 0; i < gameObject.transform.Find("Slots").childCount; ++i)
                     {
                         var child = gameObject.transform.Find("Slots").GetChild(i).gameObject;
-                        var name = child.name;
                         var slotScript = child.GetComponentInChildren<partslotscript>();
 
                         // A slot object with no partslotscript is hidden without further checks.
@@ -326,7 +325,7 @@ namespace Jeep
                         // their mounted parts. Other cars rely on the scripts dbLoad put on the
                         // database parts.
                         var gazCar = gameObject.name.Contains("Car04Full");
-                        switch (name)
+                        switch (child.name)
                         {
                             case "CoolantSlot":
                                 // The coolant slot is kept as is here and is moved and scaled
